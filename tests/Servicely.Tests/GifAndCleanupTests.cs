@@ -8,6 +8,8 @@ namespace Servicely.Tests
 {
     public class GifAndCleanupTests : IClassFixture<WebApplicationFactory<Program>>
     {
+        public static readonly string UserImages = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../src/wwwroot/user-images"));
+
         private readonly HttpClient _client;
 
         public GifAndCleanupTests(WebApplicationFactory<Program> factory)
@@ -75,10 +77,9 @@ namespace Servicely.Tests
         [Fact]
         public async Task CleanupDeletesSavedImagesOlderThanAMinute()
         {
-            var folder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../src/wwwroot/user-images"));
-            Directory.CreateDirectory(folder);
-            var old = Path.Combine(folder, "test_old.jpg");
-            var fresh = Path.Combine(folder, "test_fresh.jpg");
+            Directory.CreateDirectory(UserImages);
+            var old = Path.Combine(UserImages, "test_old.jpg");
+            var fresh = Path.Combine(UserImages, "test_fresh.jpg");
             File.WriteAllText(old, "");
             File.SetLastWriteTime(old, DateTime.Now.AddMinutes(-2));
             File.WriteAllText(fresh, "");

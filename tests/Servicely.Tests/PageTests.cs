@@ -63,7 +63,7 @@ namespace Servicely.Tests
                 Assert.Equal("JPEG", format.Name);
                 Assert.Equal(new Size(120, 90), image.Size());
             }
-            File.Delete(Path.Combine(AppContext.BaseDirectory, "../../../../../src/wwwroot", url.TrimStart('/')));
+            File.Delete(Path.Combine(GifAndCleanupTests.UserImages, Path.GetFileName(url)));
 
             var empty = new MultipartFormDataContent { { new ByteArrayContent([]), "ImageFile", "empty.png" } };
             var rejected = await _client.PostAsync("/Image/ResizeImage", empty);
