@@ -44,7 +44,7 @@ namespace Servicely.Controllers
             {
                 using (var stream = model.Images[0].OpenReadStream())
                 {
-                    var firstImage = await Image.LoadAsync<Rgba32>(stream);
+                    using var firstImage = await Image.LoadAsync<Rgba32>(stream);
                     width = firstImage.Width;
                     height = firstImage.Height;
                 }
@@ -69,6 +69,9 @@ namespace Servicely.Controllers
                                 Quality = 90
                             };
                             await img.SaveAsync(outputStream, encoder);
+                            outputStream.Position = 0;
+                            img.Dispose();
+                            img = await Image.LoadAsync<Rgba32>(outputStream);
                         }
                     }
 
@@ -94,13 +97,14 @@ namespace Servicely.Controllers
             {
                 foreach (var img in gifFrames)
                 {
-                    var frameClone = img.Clone();
+                    using var frameClone = img.Clone();
 
                     var metadata = frameClone.Frames.RootFrame.Metadata.GetGifMetadata();
                     metadata.FrameDelay = model.Delay;
                     metadata.DisposalMethod = GifDisposalMethod.RestoreToBackground;
 
                     gif.Frames.AddFrame(frameClone.Frames.RootFrame);
+                    img.Dispose();
                 }
 
                 var gifMetadata = gif.Metadata.GetGifMetadata();

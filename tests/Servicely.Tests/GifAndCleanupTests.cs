@@ -1,8 +1,11 @@
 using Microsoft.AspNetCore.Mvc.Testing;
 using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Diagnostics;
 using SixLabors.ImageSharp.Formats.Gif;
 using SixLabors.ImageSharp.PixelFormats;
 using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Servicely.Tests
 {
@@ -41,7 +44,7 @@ namespace Servicely.Tests
         }
 
         [Fact]
-        public async Task GifHasEveryImageInOrderWithItsDelayAndSize()
+        public async Task GifHasEveryImageInOrderWithItsDelaySizeAndCompression()
         {
             using var gif = await PostGif(("Delay", "20"));
             Assert.Equal(2, gif.Frames.Count);
@@ -53,6 +56,11 @@ namespace Servicely.Tests
             using var sized = await PostGif(("Delay", "0"), ("Width", "16"), ("Height", "12"));
             Assert.Equal(new Size(16, 12), sized.Size());
             Assert.All<ImageFrame<Rgba32>>(sized.Frames, frame => Assert.Equal(100, frame.Metadata.GetGifMetadata().FrameDelay));
+
+            int undisposed = MemoryDiagnostics.TotalUndisposedAllocationCount;
+            using (var compressed = await PostGif(("IsCompress", "true")))
+                Assert.NotEqual(gif.Frames[0][5, 5], compressed.Frames[0][5, 5]);
+            Assert.Equal(undisposed, MemoryDiagnostics.TotalUndisposedAllocationCount);
         }
 
         [Fact]
