@@ -55,10 +55,6 @@ namespace Servicely.Controllers
 
             long finalSizeKb = outputStream.Length / 1024;
 
-            // اندازه نهایی تصویر
-            int finalWidth = image.Width;
-            int finalHeight = image.Height;
-
             // ذخیره فایل در wwwroot/user-images
             string folderPath = Path.Combine(_env.WebRootPath, "user-images");
             Directory.CreateDirectory(folderPath);
