@@ -6,7 +6,7 @@ using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Drawing.Processing;
 using SixLabors.Fonts;
 using SixLabors.ImageSharp.Formats.Gif;
-using GifViewModel = Servicely.Models.GifViewModel;
+using Servicely.Models;
 
 namespace Servicely.Controllers
 {
