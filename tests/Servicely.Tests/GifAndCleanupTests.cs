@@ -89,7 +89,7 @@ namespace Servicely.Tests
             var old = Path.Combine(UserImages, "test_old.jpg");
             var fresh = Path.Combine(UserImages, "test_fresh.jpg");
             File.WriteAllText(old, "");
-            File.SetLastWriteTime(old, DateTime.Now.AddMinutes(-2));
+            File.SetCreationTime(old, DateTime.Now.AddMinutes(-2));
             File.WriteAllText(fresh, "");
 
             using var factory = new WebApplicationFactory<Program>();
